@@ -129,8 +129,8 @@ int RegisterWindowMessage(const uint16_t *name)
     return id;
 }
 
-/* To one window, or with HWND_BROADCAST to every top-level window and the windows just inside
- * them, where Mono keeps a form's handle. */
+/* To one window, or with HWND_BROADCAST to every top-level window: Mono's handle for one is the X
+ * window just inside the top-level X window. */
 int PostMessage(intptr_t window, int message, intptr_t wparam, intptr_t lparam)
 {
     Window root, parent, *children, *inner;
@@ -140,7 +140,6 @@ int PostMessage(intptr_t window, int message, intptr_t wparam, intptr_t lparam)
     if (ok && window != HWND_BROADCAST) post((Window)window, message, wparam, lparam);
     else if (ok && XQueryTree(display, DefaultRootWindow(display), &root, &parent, &children, &count)) {
         for (unsigned int i = 0; i < count; i++) {
-            post(children[i], message, wparam, lparam);
             if (!XQueryTree(display, children[i], &root, &parent, &inner, &inner_count)) continue;
             for (unsigned int j = 0; j < inner_count; j++) post(inner[j], message, wparam, lparam);
             if (inner) XFree(inner);

@@ -46,7 +46,7 @@ namespace LexiBridge.Tests
         {
             Assert.Equal("اقلام", ArabicNormalizer.Normalize(" أَقْلَامٌ "));
             Assert.Contains("كتاب", ArabicNormalizer.Candidates("كتابهم"));
-            Assert.Contains("قمر", ArabicNormalizer.Candidates("أقمار"));
+            Assert.Contains("ثمرة", ArabicNormalizer.Candidates("أثمار"));
             Assert.Contains("جبل", ArabicNormalizer.Candidates("الجبال"));
             Assert.Contains("سيارة", ArabicNormalizer.Candidates("سيارات"));
         }

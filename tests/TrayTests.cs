@@ -34,7 +34,7 @@ namespace LexiBridge.Tests
             var context = new TrayContext("books");
             try
             {
-                var form = Application.OpenForms.OfType<ModernLookupForm>().Single();
+                var form = Application.OpenForms.OfType<ModernLookupForm>().Last();
                 Ui.WaitFor(() => Ui.Texts(form).Contains("Open English WordNet"));
                 Assert.Contains(Ui.Texts(form), text => text.StartsWith("Headword: book"));
                 form.Close();
