@@ -75,9 +75,8 @@ namespace LexiBridge {
                     Lemma = fields[9], Source = fields[10], License = fields[11]
                 });
             }
-            // Headwords whose normalised form is not a candidate get index -1 and sort ahead of
-            // all matches.
-            return results.OrderBy(e => candidates.IndexOf(ArabicNormalizer.Normalize(e.Headword))).Take(12).ToList();
+            // Headwords whose normalised form is not a candidate sort after all matches.
+            return results.OrderBy(e => { int rank = candidates.IndexOf(ArabicNormalizer.Normalize(e.Headword)); return rank < 0 ? candidates.Count : rank; }).Take(12).ToList();
         }
     }
     public sealed class LaneProvider : IDictionaryProvider {

@@ -134,7 +134,7 @@ namespace LexiBridge {
             return new DictionaryEntry {
                 Headword = lemmas.Count > 0 ? lemmas[0] : query,
                 Language = "English",
-                PartOfSpeech = part == "adj" ? "adjective" : part,
+                PartOfSpeech = part == "adj" ? "adjective" : part == "adv" ? "adverb" : part,
                 Definition = definition,
                 AdditionalMeanings = lemmas.Count > 1 ? "Synonyms: " + string.Join(", ", lemmas.ToArray()) : "",
                 Example = example,
