@@ -85,7 +85,7 @@ namespace LexiBridge {
         /// Reads bytes up to a newline and drops carriage returns; decoding the whole byte run at
         /// the end keeps multi-byte UTF-8 characters intact.
         /// </summary>
-        private static string ReadAsciiLine(FileStream stream) {
+        private static string ReadUtf8Line(FileStream stream) {
             // Returns null when the offset is at or beyond the end of the file, which the caller
             // treats as no entry.
             if (stream.Position >= stream.Length) return null;
@@ -104,7 +104,7 @@ namespace LexiBridge {
                 // The offset is a byte position from the index, so the stream is positioned
                 // directly rather than read as text.
                 stream.Position = offset;
-                line = ReadAsciiLine(stream);
+                line = ReadUtf8Line(stream);
             }
             if (string.IsNullOrWhiteSpace(line)) return null;
             // The part before the bar holds the synset fields and the part after it holds the
