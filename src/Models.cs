@@ -1,16 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Concurrent;
 using Microsoft.Win32;
 using System.Globalization;
 using System.IO;
-using System.IO.Compression;
-using System.Linq;
 using System.Reflection;
 using System.Text;
-using System.Windows.Automation;
 using System.Windows.Forms;
-using KeyReplace = System.Collections.Generic.Dictionary<System.Windows.Forms.Keys, System.Windows.Forms.Keys>;
 
 namespace LexiBridge
 {
